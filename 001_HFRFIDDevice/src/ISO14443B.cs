@@ -1,0 +1,6 @@
+namespace HF_RFID_Device
+{
+    class ISO14443B:RC663
+    {
+    }
+}
