@@ -82,6 +82,7 @@ namespace HF_RFID_Device
 		private System.Windows.Forms.TextBox tb_TPSecVal;
 		private System.Windows.Forms.Button bt_TPDecTo;
 		private System.Windows.Forms.Button bt_TPAddTo;
+		private System.Windows.Forms.Button bt_TPRestor;
 		private System.Windows.Forms.Label label22;
 
 		[DllImport("coredll.dll")]
@@ -212,6 +213,7 @@ namespace HF_RFID_Device
 			this.bt_TPAdd = new System.Windows.Forms.Button();
 			this.bt_TPRead = new System.Windows.Forms.Button();
 			this.bt_TPActive = new System.Windows.Forms.Button();
+			this.bt_TPRestor = new System.Windows.Forms.Button();
 			this.bt_TestClose = new System.Windows.Forms.Button();
 			this.label10 = new System.Windows.Forms.Label();
 			this.pnl_ISO15693.SuspendLayout();
@@ -710,6 +712,7 @@ namespace HF_RFID_Device
 			this.pnl_Test.Controls.Add(this.bt_TPAdd);
 			this.pnl_Test.Controls.Add(this.bt_TPRead);
 			this.pnl_Test.Controls.Add(this.bt_TPActive);
+			this.pnl_Test.Controls.Add(this.bt_TPRestor);
 			this.pnl_Test.Controls.Add(this.bt_TestClose);
 			this.pnl_Test.Controls.Add(this.label10);
 			this.pnl_Test.Location = new System.Drawing.Point(0, 0);
@@ -853,6 +856,15 @@ namespace HF_RFID_Device
 			this.bt_TPActive.TabIndex = 1;
 			this.bt_TPActive.Text = "Active";
 			this.bt_TPActive.Click += new System.EventHandler(this.bt_TPTran_Click);
+			// 
+			// bt_TPRestor
+			// 
+			this.bt_TPRestor.Location = new System.Drawing.Point(139, 54);
+			this.bt_TPRestor.Name = "bt_TPRestor";
+			this.bt_TPRestor.Size = new System.Drawing.Size(72, 20);
+			this.bt_TPRestor.TabIndex = 1;
+			this.bt_TPRestor.Text = "Restore";
+			this.bt_TPRestor.Click += new System.EventHandler(this.bt_TPRestor_Click);
 			// 
 			// bt_TestClose
 			// 
@@ -1175,7 +1187,7 @@ namespace HF_RFID_Device
 			{
 				iSelect = int.Parse(tb_P3ASeNo.Text);
 				iBlock = int.Parse(tb_P3ABlockNo.Text);
-				iFirstData = int.Parse(tb_P3AData.Text.Substring(0,2));
+				iFirstData = int.Parse(tb_P3AData.Text.Substring(0,2), System.Globalization.NumberStyles.HexNumber);
 			}
 			catch(System.Exception)
 			{
@@ -1243,6 +1255,13 @@ namespace HF_RFID_Device
 
 		private void bt_ISO14443B_Click(object sender, System.EventArgs e)
 		{
+			if(ISO14443B.InitBal() && ISO14443B.InitHal())
+			{
+				MessageBox.Show("ISO14443B " + ISO14443B.ParseError(ISO14443B.phhalHw_ApplyProtocolSettings(ISO14443B.phalDataparam, 0x02)));
+				ISO14443B.Dispose();
+			}
+			else
+				MessageBox.Show("ISO14443B Init Failure!");
 		}
 
 		private void bt_ISO15693_Click(object sender, System.EventArgs e)
@@ -1293,7 +1312,6 @@ namespace HF_RFID_Device
             //Inventory(byte AfiFlag, byte Extended, byte[] Mask, byte MaskLen, byte[] DsfID, byte[] UID)
 			Ret = ISO15693.Inventory(AfiFlag, Extended, Mask, MaskLen, DsfID, buff);         
 
-			if (Ret != 0)
 			{
 				for (SlotCount = 0; SlotCount < 0x10; SlotCount++)
 				{
@@ -1305,7 +1323,7 @@ namespace HF_RFID_Device
 					else if (((Ret & 0x00FF) == 0x03) || ((Ret & 0x00FF) == 0x02))      
 					{
 						byte mark = 0;
-						MMaskLen = (byte)(MMaskLen + 0x04);
+						MMaskLen = (byte)(MaskLen + 0x04);
 						if (((MMaskLen >> 2) & 0x01) == 0x01)                     
 						{								       
 							mark = NewMask[(MMaskLen / 8)];
