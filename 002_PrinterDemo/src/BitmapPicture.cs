@@ -152,7 +152,7 @@ namespace PrinterDemo
             BmpInfo.BiClrImportant = (uint)((BitmapData[53] << 24) | (BitmapData[52] << 16) | (BitmapData[51] << 8) | BitmapData[50]);
 
             //模拟分配数据空间
-            if ((BmpFile.bfType[0] != 0x42) && (BmpFile.bfType[1] != 0x4D))
+            if ((BmpFile.bfType[0] != 0x42) || (BmpFile.bfType[1] != 0x4D))
             {
                 throw new Exception("Not *.bmp file");
             }
@@ -204,7 +204,7 @@ namespace PrinterDemo
                             for (int k = 0; ; k++)
                             {
                                 if ((((j + 1) * 8) <= BmpInfo.BiWidth) && (k > 7)) break;
-                                if ((((j + 1) * 8) > BmpInfo.BiWidth) && (k > ((8 - (((j + 1) * 8) - (BmpInfo.BiWidth))))))
+                                if ((((j + 1) * 8) > BmpInfo.BiWidth) && (k >= ((8 - (((j + 1) * 8) - (BmpInfo.BiWidth))))))
                                 {
                                     break;
                                 }
