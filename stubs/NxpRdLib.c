@@ -268,12 +268,14 @@ int Rc663MfcReadValue(uint8_t block, uint8_t *value, uint8_t *addr)
     return r;
 }
 
-int Rc663MfcWriteValue(uint8_t block, const uint8_t *value, uint8_t addr)
+static int int_of(const uint8_t *value)
 {
     int v;
     memcpy(&v, value, 4);
-    return put_value(block, v, addr);
+    return v;
 }
+
+int Rc663MfcWriteValue(uint8_t block, const uint8_t *value, uint8_t addr) { return put_value(block, int_of(value), addr); }
 
 /* Increment, decrement and restore leave their result in the card's transfer buffer. */
 static int operate(uint8_t block, int delta)
@@ -284,15 +286,8 @@ static int operate(uint8_t block, int delta)
     return r;
 }
 
-static int delta(const uint8_t *value)
-{
-    int v;
-    memcpy(&v, value, 4);
-    return v;
-}
-
-int Rc663MfcIncresment(uint8_t block, const uint8_t *value) { return operate(block, delta(value)); }
-int Rc663MfcDecresment(uint8_t block, const uint8_t *value) { return operate(block, -delta(value)); }
+int Rc663MfcIncresment(uint8_t block, const uint8_t *value) { return operate(block, int_of(value)); }
+int Rc663MfcDecresment(uint8_t block, const uint8_t *value) { return operate(block, -int_of(value)); }
 int Rc663MfcRestore(uint8_t block) { return operate(block, 0); }
 
 int Rc663MfcTransfer(uint8_t block)
