@@ -101,8 +101,9 @@ static int answer(uint8_t *dsfid, uint8_t *uid)
 {
     card_t *found = 0;
     int n = 0;
-    uint64_t low = round15693.len <= 60 ? (1ULL << round15693.len) - 1 : 0;
-    for (int i = 0; field_on && round15693.len <= 60 && i < count; i++) {
+    if (round15693.len > 60) return PAL_SLI15693 | IO_TIMEOUT;
+    uint64_t low = (1ULL << round15693.len) - 1;
+    for (int i = 0; field_on && i < count; i++) {
         uint64_t u = uid64(cards[i].uid);
         if (cards[i].type == T15693 && !((u ^ round15693.mask) & low) && ((u >> round15693.len) & 0xF) == (uint64_t)round15693.slot)
             found = &cards[i], n++;
