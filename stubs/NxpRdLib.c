@@ -20,6 +20,7 @@
 #define AUTH_ERROR 0x07
 #define INTERFACE_ERROR 0x0B
 #define INVALID_PARAMETER 0x21
+#define INTERNAL_ERROR 0x7F
 
 enum { T15693, S50, S70, MFUL };
 static const struct { const char *name; int uid_len, blocks, sak, atqa; } kinds[] = {
@@ -96,14 +97,15 @@ static uint64_t uid64(const uint8_t *uid)
     return v;
 }
 
-/* The tags that answer in the round's current slot. */
+/* The tags that answer in the round's current slot; with the reader released, its HAL fails. */
 static int answer(uint8_t *dsfid, uint8_t *uid)
 {
     card_t *found = 0;
     int n = 0;
+    if (!field_on) return HAL | INTERNAL_ERROR;
     if (round15693.len > 60) return PAL_SLI15693 | IO_TIMEOUT;
     uint64_t low = (1ULL << round15693.len) - 1;
-    for (int i = 0; field_on && i < count; i++) {
+    for (int i = 0; i < count; i++) {
         uint64_t u = uid64(cards[i].uid);
         if (cards[i].type == T15693 && !((u ^ round15693.mask) & low) && ((u >> round15693.len) & 0xF) == (uint64_t)round15693.slot)
             found = &cards[i], n++;

@@ -49,7 +49,7 @@ namespace Tests
         {
             using (FormDriver driver = Selected(S50))
             {
-                Assert.Equal(new[] { S50, "16", "16B", "0~16 Section 4 block" }, new[] { "lb_14443AUid", "lb_P3ASections", "lb_P3ASize", "lb_P3APart1" }.Select(driver.Text));
+                Assert.Equal(new[] { S50, "16", "16B", "0~15 Section 4 block" }, new[] { "lb_14443AUid", "lb_P3ASections", "lb_P3ASize", "lb_P3APart1" }.Select(driver.Text));
                 driver.Click("bt_OperaReturn");
                 driver.Select("lv_ISO14443A", S70);
                 Assert.Equal(new[] { S70, "40", "16B", "0~31 Section 4 block", "32~39 Section 16 block" }, new[] { "lb_14443AUid", "lb_P3ASections", "lb_P3ASize", "lb_P3APart1", "lb_P3APart2" }.Select(driver.Text));
@@ -85,6 +85,10 @@ namespace Tests
                 driver.Set("tb_P3AData", "11223344");
                 driver.Click("bt_14443P3AWrite");
                 Assert.Equal("This block is password's block !", driver.Text("tb_P3AData"));
+                driver.Set("tb_P3ABlockNo", "2");
+                driver.Set("tb_P3AData", "11zz");
+                driver.Click("bt_14443P3AWrite");
+                Assert.Equal("Section Data or Block is wrong", driver.Text("tb_P3AData"));
             }
         }
 

@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Windows.Forms;
+using HF_RFID_Device;
 using Xunit;
 
 namespace Tests
@@ -73,7 +74,19 @@ namespace Tests
                 Assert.Equal("Write Data is Wrong !", driver.Text("tb_15693Data"));
                 driver.Set("tb_BlockNo", "28");
                 driver.Click("bt_15693Read");
-                Assert.Equal("Read Block is failure !", driver.Text("tb_15693Data"));
+                Assert.Equal("Write Data is Wrong !", driver.Text("tb_15693Data")); // blocks 0 to 27: nothing is read
+            }
+        }
+
+        [Fact]
+        public void AReaderWhoseHalFailsIsStartedAgainAndPollingGoesOn()
+        {
+            using (FormDriver driver = Inventory())
+            {
+                ListViewItem item = driver.List("lv_ISO15693").Items[0];
+                ISO15693.Release();
+                string times = item.SubItems[1].Text;
+                Assert.True(driver.Until(() => item.SubItems[1].Text != times));
             }
         }
 

@@ -1056,7 +1056,8 @@ namespace HF_RFID_Device
                  BlockSize=16;
 				 lb_P3ASections.Text = Section.ToString();
 				 lb_P3ASize.Text = BlockSize.ToString()+"B";
-				 lb_P3APart1.Text="0~16 Section 4 block";
+				 lb_P3APart1.Text="0~15 Section 4 block";
+				 lb_P3APart2.Text="";
                  break; 
             case "S70":
                  Section=40; 
@@ -1221,6 +1222,11 @@ namespace HF_RFID_Device
 			}
 	  	Ret = ISO14443P3A.MfcAuth((byte)iBlock,0x0A,key,UidIn,UidLen);
 			Data = RC663.StringToHexByte(tb_P3AData.Text,16);
+			if(Data == null)
+			{
+				tb_P3AData.Text = "Section Data or Block is wrong";
+				return;
+			}
 			if(Ret == 0)
 			{
 				Ret = ISO14443P3A.MfcWrite((byte)iBlock, Data);			
@@ -1342,7 +1348,7 @@ namespace HF_RFID_Device
 					}
 			
 					//SendEof(byte AntennaNr, byte[] SepDsfID, byte[] SepUID, byte[] SepBuff, byte[] SepBuffLen, ushort[] NrLmt)
-					Ret = (byte)ISO15693.SendEof(Afi, DsfID, buff, SepDsfID, SepBuff, NrLmt);
+					Ret = ISO15693.SendEof(Afi, DsfID, buff, SepDsfID, SepBuff, NrLmt);
 					if ((((Ret & 0xFF00) >> 0x08) == 0x02) && ((Ret & 0xFF) == 0x7f))
 					{
 						ISO15693.Release();
@@ -1439,7 +1445,7 @@ namespace HF_RFID_Device
 			{
 				return;
 			}
-			if(BlockAdr > Blocks || BufLen[0] > BlockSize)
+			if(BlockAdr >= Blocks || BufLen[0] > BlockSize)
 				return;
 			Ret = ISO15693.ReadSingleBlock(0,BlockAdr, buff, BufLen);
 			if (Ret == 0)		
@@ -1471,7 +1477,7 @@ namespace HF_RFID_Device
 				tb_15693Data.Text="Write Data is Wrong !";
 				return;
 			}
-			if(BlockAdr > Blocks || BufLen[0] > BlockSize)
+			if(BlockAdr >= Blocks || BufLen[0] > BlockSize)
 				return;
 			Ret = ISO15693.WriteSingleBlock(0, BlockAdr, Write_buff ,BufLen[0]);
 			if (Ret == 0)		
@@ -1607,6 +1613,7 @@ namespace HF_RFID_Device
 				if (Ret == 0)
 				{	
 					Ret = ISO14443P3A.MfcTransfer((byte)iBlock);				
+					tb_TPData.Text = Ret == 0 ? "MfcTransfer success!" : "MfcTransfer failure!";
 				}
 				else
 					tb_TPData.Text="read block is failure!";
@@ -1668,6 +1675,7 @@ namespace HF_RFID_Device
 				if (Ret == 0)
 				{	
 					Ret = ISO14443P3A.MfcTransfer((byte)iBlock);				
+					tb_TPData.Text = Ret == 0 ? "MfcTransfer success!" : "MfcTransfer failure!";
 				}
 				else
 					tb_TPData.Text="read block is failure!";

@@ -278,8 +278,7 @@ namespace HF_RFID_Device
             }
             if (0 == phbalReg_I2C_Init(pbalDataparam, sizeofstruct))
             {
-                phbalReg_OpenPort(pbalDataparam);
-                return true;
+                return 0 == phbalReg_OpenPort(pbalDataparam);
             }
             else
                 return false;
@@ -293,6 +292,10 @@ namespace HF_RFID_Device
             {
                 phalDataparam = Marshal.AllocHGlobal((int)sizeofstruct);
                 dwHalDataparam = (phhalHw_Rc663_DataParams_t)Marshal.PtrToStructure(phalDataparam, typeof(phhalHw_Rc663_DataParams_t));
+                // the HAL keeps these buffers' addresses: pin them for good
+                GCHandle.Alloc(dwLoadRegConfigBuf, GCHandleType.Pinned);
+                GCHandle.Alloc(dwTxBuf, GCHandleType.Pinned);
+                GCHandle.Alloc(dwRxBuf, GCHandleType.Pinned);
             }
             if (0 == phhalHw_Rc663_Init(phalDataparam, sizeofstruct, pbalDataparam, dwLoadRegConfigBuf, dwTxBuf, (UInt16)dwTxBuf.Length, dwRxBuf, (UInt16)dwRxBuf.Length))
                 return true;
@@ -347,15 +350,15 @@ namespace HF_RFID_Device
             try
             {
                 bytA = byte.Parse(InputStr.Substring(0, 2), System.Globalization.NumberStyles.HexNumber);
+
+                for (a = InputStr.Length / 2 - 1; a >= 0; a--)
+                {
+                    Outbyte[InputStr.Length / 2 - 1 - a] = (byte)Convert.ToByte(InputStr.Substring(a * 2, 2), 16);
+                }
             }
             catch (Exception)
             {
                 return null;
-            }
-
-            for (a = InputStr.Length / 2 - 1; a >= 0; a--)
-            {
-                Outbyte[InputStr.Length / 2 - 1 - a] = (byte)Convert.ToByte(InputStr.Substring(a * 2, 2), 16);
             }
 
             return Outbyte;
