@@ -73,6 +73,14 @@ namespace Tests
         }
 
         [Fact]
+        public void RowPaddingIsSkippedAt1And8And16Bits()
+        {
+            Assert.Equal(new byte[] { 0x12, 0x34, 0x56, 0x78 }, Open("BM", 1, 10, new byte[] { 0x12, 0x34, 0, 0, 0x56, 0x78, 0, 0 }, 2).PictureData.Cast<byte>());
+            Assert.Equal(new byte[] { 0x7F, 0x80, 0xBF, 0x40 }, Open("BM", 8, 10, Pixels(1, "#........#", ".#......#."), 2).PictureData.Cast<byte>());
+            Assert.Equal(new byte[] { 0xA0, 0x40 }, Open("BM", 16, 3, Pixels(2, "#.#", ".#."), 2).PictureData.Cast<byte>());
+        }
+
+        [Fact]
         public void AFileThatDoesNotStartWithBMIsRefused()
         {
             Exception error = Assert.Throws<Exception>(() => Open("BA", 24, 8, Pixels(3, "########"), 1));

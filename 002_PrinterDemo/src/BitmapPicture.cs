@@ -131,6 +131,10 @@ namespace PrinterDemo
             Reader = new BinaryReader(aFile);
             BitmapData = Reader.ReadBytes((Int32)(aFile.Length));
 
+            //清理
+            aFile.Close();
+            Reader.Close();
+
             //读取14位文件头
             BmpFile.bfType = new byte[2];
             BmpFile.bfType[0] = BitmapData[0];
@@ -161,7 +165,7 @@ namespace PrinterDemo
             uint RowCount = BmpInfo.BiHeight;
             PictureData = new byte[RowCount, ColumnWidth];
 
-            uint BmpMantissaBitNum = (4 - ((BmpInfo.BiWidth * 3) % 4));
+            uint BmpMantissaBitNum = (4 - (((BmpInfo.BiWidth * BmpInfo.BiBitCount + 7) / 8) % 4));
             if (BmpMantissaBitNum == 4) BmpMantissaBitNum = 0;
             switch (BmpInfo.BiBitCount)
             {
@@ -174,6 +178,7 @@ namespace PrinterDemo
                             PictureData[i, j] = BitmapData[Offset];
                             Offset++;
                         }
+                        Offset += BmpMantissaBitNum;
                     }
                     break;
                 case 8:
@@ -181,7 +186,7 @@ namespace PrinterDemo
                     {
                         for (int j = 0; j < ColumnWidth; j++)
                         {
-                            for (int k = 0; k < 8; k++)
+                            for (int k = 0; k < 8 && j * 8 + k < BmpInfo.BiWidth; k++)
                             {
                                 if (BitmapData[Offset] == 0xff)
                                 {
@@ -194,6 +199,7 @@ namespace PrinterDemo
                                 Offset++;
                             }
                         }
+                        Offset += BmpMantissaBitNum;
                     }
                     break;
                 case 16:
@@ -219,6 +225,7 @@ namespace PrinterDemo
                                 Offset += 2;
                             }
                         }
+                        Offset += BmpMantissaBitNum;
                     }
                     break;
                 case 24:
@@ -250,9 +257,6 @@ namespace PrinterDemo
                     break;
             }
 
-            //清理
-            aFile.Close();
-            Reader.Close();
             return true;
         }
     }
