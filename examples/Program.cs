@@ -4,6 +4,7 @@
 //   bmp FILE        BitmapPicture's printer raster of a BMP file, '#' for a set bit.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
@@ -39,7 +40,7 @@ namespace Examples
                 }
                 return 0;
             }
-            if (args.Length > 1 && args[0] == "power")
+            if (args.Length > 1 && args[0] == "power" && args.Skip(1).All(States.ContainsKey))
             {
                 PowerMonitor monitor = new PowerMonitor();
                 monitor.PmNotify += (sender, e) =>
