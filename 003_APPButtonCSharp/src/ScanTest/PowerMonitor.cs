@@ -22,7 +22,7 @@ namespace ScanTest
         public const uint PBT_RESUME = 0x00000002;
         #endregion
 
-        #region PBT_PWRINFOCHANGE   
+        #region PBT_POWERSTATUSCHANGE   
         public const uint PBT_POWERSTATUSCHANGE = 0x0004;
         #endregion
 
@@ -263,7 +263,7 @@ namespace ScanTest
                 // 
                 // register for power notifications with unmanaged envirionment
                 // we set flags so we get busy and unattended events
-                hPNOT = RequestPowerNotifications(hMsgQ, 0xFFFFFFFF);
+                hPNOT = RequestPowerNotifications(hMsgQ, POWER_NOTIFY_ALL);
 
                 // Read all received messages
                 POWER_BROADCAST pBuff;
