@@ -286,17 +286,17 @@ namespace HF_RFID_Device
 		/// <returns>The Card Type</returns>
 		public static CardType GetCardType(byte SAK)
 		{
-			if (((byte)0x20) == (SAK&(byte)0x20))
+			if (0x20 == (SAK&0x20))
 			{
 				return  CardType.MIFARE_DESFIRE_CARD;
 			}
 
-			if (((byte)0x18) == (SAK&0xff))
+			if (0x18 == (SAK&0xff))
 			{
 				return CardType.MFC_S70;
 			}
 
-			if (((byte)0x08) == (SAK&0xff))
+			if (0x08 == (SAK&0xff))
 			{
 				return CardType.MFC_S50;
 			}

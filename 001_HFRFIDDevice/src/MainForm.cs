@@ -1357,9 +1357,9 @@ namespace HF_RFID_Device
 				}
 			}
 
-			Ret = (byte)ISO15693.Inventory(AfiFlag, Extended, OldMask, OldLen, DsfID, buff);
+			Ret = ISO15693.Inventory(AfiFlag, Extended, OldMask, OldLen, DsfID, buff);
 			for (i = 0; i < OldSlot; i++)
-				Ret = (byte)ISO15693.SendEof(Afi, DsfID, buff, SepDsfID, SepBuff, NrLmt);
+				Ret = ISO15693.SendEof(Afi, DsfID, buff, SepDsfID, SepBuff, NrLmt);
 		}
 
 		private void tm_iso15693_Tick(object sender, System.EventArgs e)
@@ -1516,7 +1516,7 @@ namespace HF_RFID_Device
 				{	
 					Value = RC663.HexByteToString(read_block,1);
 					tb_TPData.Text = Value;
-					int Iword = ((int)Data[0] | ((int)Data[1] << 8) | ((int)Data[2] << 16) | ((int)Data[3]  << 24));
+					int Iword = (Data[0] | (Data[1] << 8) | (Data[2] << 16) | (Data[3]  << 24));
 					tb_TPValue .Text= Iword.ToString ();
 				}
 				else

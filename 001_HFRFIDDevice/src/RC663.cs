@@ -290,7 +290,7 @@ namespace HF_RFID_Device
 
             if (phalDataparam == IntPtr.Zero)
             {
-                phalDataparam = Marshal.AllocHGlobal((int)sizeofstruct);
+                phalDataparam = Marshal.AllocHGlobal(sizeofstruct);
                 dwHalDataparam = (phhalHw_Rc663_DataParams_t)Marshal.PtrToStructure(phalDataparam, typeof(phhalHw_Rc663_DataParams_t));
                 // the HAL keeps these buffers' addresses: pin them for good
                 GCHandle.Alloc(dwLoadRegConfigBuf, GCHandleType.Pinned);
@@ -346,14 +346,13 @@ namespace HF_RFID_Device
         {
             byte[] Outbyte = new Byte[cont];
             int a = 0;
-            byte bytA;
             try
             {
-                bytA = byte.Parse(InputStr.Substring(0, 2), System.Globalization.NumberStyles.HexNumber);
+                byte.Parse(InputStr.Substring(0, 2), System.Globalization.NumberStyles.HexNumber);
 
                 for (a = InputStr.Length / 2 - 1; a >= 0; a--)
                 {
-                    Outbyte[InputStr.Length / 2 - 1 - a] = (byte)Convert.ToByte(InputStr.Substring(a * 2, 2), 16);
+                    Outbyte[InputStr.Length / 2 - 1 - a] = Convert.ToByte(InputStr.Substring(a * 2, 2), 16);
                 }
             }
             catch (Exception)
